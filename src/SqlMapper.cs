@@ -90,12 +90,12 @@ namespace TestSqlBuilder
                 //处理类型
                 if (val.Value != null && val.Value.GetType() == typeof(string))
                 {
-                    // Only string values are converted to the property type; non-string values are
-                    // passed through unchecked, and the lookup that throws on an unknown column
-                    // happens only for strings.
+                    // Only string values are converted to the property type, except a Null flag,
+                    // which stays as given; non-string values are passed through unchecked, and the
+                    // lookup that throws on an unknown column happens only for strings.
                     var p = TypePropertiesCache(typeof(T), key);
                     if (p == null) throw new Exception(string.Format("在对象中没有找到给属性，对象:{0},属性:{1}", cType, key));
-                    if (p != typeof(string))
+                    if (p != typeof(string) && pre != "Null")
                         paras[paraName] = Convert.ChangeType(val.Value, p);  //省略别的特殊处理
                     else
                         paras[paraName] = val.Value;

@@ -96,6 +96,15 @@ namespace TestSqlBuilder.Tests
         }
 
         [Fact]
+        public void NullPrefixReadsStringFlag()
+        {
+            var mapper = new SqlMapper();
+            mapper.SelectSingle<User>(new Dictionary<string, object> { { "NullAge", "true" }, { "NullLoginTime", "no" } });
+
+            Assert.Equal(" Age is null AND LoginTime is not null ", mapper.Condition);
+        }
+
+        [Fact]
         public void SelectSingleThrowsForStringValueOfMissingColumn()
         {
             var mapper = new SqlMapper();
