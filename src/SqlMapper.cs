@@ -231,11 +231,11 @@ namespace TestSqlBuilder
         /// <summary>
         /// 格式化Like查询
         /// </summary>
-        protected virtual string Like(string colName, string paraName, string tab, bool not = true)
+        protected virtual string Like(string colName, string paraName, string tab, bool isLike = true)
         {
             // Builds "col like '%'+@p+'%'"; cSymbol is the string concatenation operator,
-            // overridable for databases that use another one. not=false gives "not like".
-            return string.Format("{0}{1} {2}like '%'{3}{4}{5}{3}'%'", tab, colName, not ? string.Empty : "not ", cSymbol, pSymbol, paraName);
+            // overridable for databases that use another one. isLike=false gives "not like".
+            return string.Format("{0}{1} {2}like '%'{3}{4}{5}{3}'%'", tab, colName, isLike ? string.Empty : "not ", cSymbol, pSymbol, paraName);
         }
         /// <summary>
         /// 格式化大于
