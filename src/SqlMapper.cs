@@ -93,7 +93,7 @@ namespace TestSqlBuilder
                     // Only string values are converted to the property type, except a Null flag,
                     // which stays as given; non-string values are passed through unchecked, and the
                     // lookup that throws on an unknown column happens only for strings.
-                    var p = TypePropertiesCache(typeof(T), key);
+                    var p = GetPropertyType(typeof(T), key);
                     if (p == null) throw new Exception(string.Format("在对象中没有找到给属性，对象:{0},属性:{1}", cType, key));
                     if (p != typeof(string) && pre != "Null")
                         paras[paraName] = Convert.ChangeType(val.Value, p);  //省略别的特殊处理
@@ -189,7 +189,7 @@ namespace TestSqlBuilder
         #region 缓存类型属性
 
 
-        private static Type TypePropertiesCache(Type type, string propertyName)
+        private static Type GetPropertyType(Type type, string propertyName)
         {
             IEnumerable<PropertyInfo> pis;
             if (!TypeProperties.TryGetValue(type.TypeHandle, out pis))
